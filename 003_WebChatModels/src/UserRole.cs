@@ -1,0 +1,7 @@
+namespace WebChat.Models
+{
+    public class UserRole
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WebChat.Models
+{
+    public class UserState
+    {
+        public int Id { get; set; }
+    }
+}
