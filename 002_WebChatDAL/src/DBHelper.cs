@@ -14,7 +14,7 @@ namespace WebChat.DAL
             {
                 if (connection == null)
                 {
-                    connection = new SqlConnection("Data Source=.\\sqlExpress;Initial Catalog=WebChat;Integrated Security=True");
+                    connection = new SqlConnection(Environment.GetEnvironmentVariable("WEBCHAT_CONNECTION") ?? "Data Source=.\\sqlExpress;Initial Catalog=WebChat;Integrated Security=True");
                     connection.Open();
                 }
                 else
