@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using WebChat.Models;
 
 namespace WebChat.DAL
@@ -30,9 +31,17 @@ namespace WebChat.DAL
             }
             return listMessage;
         }
-        public static bool AddMessage()
+        public static bool AddMessage(Message message, int state)
         {
-            return true;
+            string commandText = "INSERT INTO Messages VALUES(@FromUserId,@ToUserId,@Message,@RecordTime,@MessageStateId)";
+            SqlParameter[] para = {new SqlParameter("@FromUserId",message.FromUser.Id),
+                                  new SqlParameter("@ToUserId",message.ToUser.Id),
+                                  new SqlParameter("@Message",message.MessageContent),
+                                  new SqlParameter("@RecordTime",message.RecordTime),
+                                  new SqlParameter("@MessageStateId",state)
+                                  };
+            int count = DBHelper.ExecuteNonQuery(commandText, CommandType.Text, para);
+            return count > 0;
         }
     }
 }

@@ -79,13 +79,12 @@ namespace WebChat.Tests
         }
 
         [Fact]
-        public void MessagesOfOneStateComeOldestFirst()
+        public void AddedMessagesOfOneStateComeBackOldestFirst()
         {
             User dan = Register("dan"), eve = Register("eve");
-            string commandText = "INSERT INTO Messages VALUES(@p0,@p1,@p2,@p3,@p4)";
-            Insert(commandText, dan.Id, eve.Id, "later", new DateTime(2026, 5, 2, 9, 30, 0), 1);
-            Insert(commandText, eve.Id, dan.Id, "sooner", new DateTime(2026, 5, 1, 9, 30, 0), 1);
-            Insert(commandText, dan.Id, eve.Id, "other state", new DateTime(2026, 4, 1), 2);
+            Assert.True(MessageService.AddMessage(new Message { FromUser = dan, ToUser = eve, MessageContent = "later", RecordTime = new DateTime(2026, 5, 2, 9, 30, 0) }, 1));
+            Assert.True(MessageService.AddMessage(new Message { FromUser = eve, ToUser = dan, MessageContent = "sooner", RecordTime = new DateTime(2026, 5, 1, 9, 30, 0) }, 1));
+            Assert.True(MessageService.AddMessage(new Message { FromUser = dan, ToUser = eve, MessageContent = "other state", RecordTime = new DateTime(2026, 4, 1) }, 2));
             Message[] messages = MessageManager.GetAllMessageByState(1).ToArray();
             Assert.Equal(new[] { "sooner eve>dan", "later dan>eve" }, messages.Select(m => m.MessageContent + " " + m.FromUser.Name + ">" + m.ToUser.Name));
             Assert.Equal(new DateTime(2026, 5, 1, 9, 30, 0), messages[0].RecordTime);
