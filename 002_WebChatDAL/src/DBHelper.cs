@@ -7,6 +7,7 @@ namespace WebChat.DAL
 {
     public static class DBHelper
     {
+        [ThreadStatic]
         public static SqlConnection connection;
         public static SqlConnection Connection
         {
@@ -106,7 +107,7 @@ namespace WebChat.DAL
             {
                 cmd.Parameters.AddRange(para);
             }
-            return cmd.ExecuteReader();
+            return cmd.ExecuteReader(CommandBehavior.CloseConnection);
         }
 
     }

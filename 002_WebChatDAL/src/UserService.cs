@@ -19,8 +19,8 @@ namespace WebChat.DAL
             {
                 user.Id = (int)dt.Rows[0]["Id"];
                 user.Name = (string)dt.Rows[0]["Name"];
-                user.Phone = (string)dt.Rows[0]["Phone"];
-                user.Mail = (string)dt.Rows[0]["Mail"];
+                user.Phone = dt.Rows[0]["Phone"] as string;
+                user.Mail = dt.Rows[0]["Mail"] as string;
                 user.Gender = (int)dt.Rows[0]["Gender"];
                 return true;
             }
@@ -50,9 +50,9 @@ namespace WebChat.DAL
             SqlParameter[] para = {new SqlParameter("@LoginId",user.LoginId),
                                   new SqlParameter("@LoginPwd",user.LoginPwd),
                                   new SqlParameter("@Name",user.Name),
-                                  new SqlParameter("@Address",user.Address),
-                                  new SqlParameter("@Phone",user.Phone),
-                                  new SqlParameter("@Mail",user.Mail),
+                                  new SqlParameter("@Address",(object)user.Address ?? DBNull.Value),
+                                  new SqlParameter("@Phone",(object)user.Phone ?? DBNull.Value),
+                                  new SqlParameter("@Mail",(object)user.Mail ?? DBNull.Value),
                                   new SqlParameter("@UserRoleId",user.UserRole.Id),
                                   new SqlParameter("@UserStateId",user.UserState.Id),
                                   new SqlParameter("@Gender",user.Gender)

@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using WebChat.BLL;
 using WebChat.DAL;
 using WebChat.Models;
@@ -21,7 +22,7 @@ namespace WebChat.Tests
         }
     }
 
-    // One class, so the tests run one at a time over DBHelper's one static connection.
+    // One class, so one stand-in serves every test.
     public class JobTests : IClassFixture<Database>
     {
         static User Register(string name)
@@ -46,6 +47,10 @@ namespace WebChat.Tests
             Assert.Equal((id, "ann", "555", "ann@chat", 1), (user.Id, user.Name, user.Phone, user.Mail, user.Gender));
             User wrong = new User { LoginId = "ann", LoginPwd = "bad" };
             Assert.False(UserManager.UserLogin(ref wrong));
+            User bare = new User { LoginId = "ivy", LoginPwd = "pwd", Name = "ivy", UserRole = new UserRole { Id = 1 }, UserState = new UserState { Id = 1 } };
+            Assert.True(UserManager.AddUser(bare));
+            Assert.True(UserManager.UserLogin(ref bare));
+            Assert.Null(bare.Phone);
         }
 
         [Fact]
@@ -76,6 +81,7 @@ namespace WebChat.Tests
         {
             string[] names = FriendTypeManager.GetAllFriendsType().Select(t => t.Id + " " + t.TypeName).ToArray();
             Assert.Equal(new[] { "1 My friends", "2 Family", "3 Colleagues", "4 Strangers" }, names);
+            Parallel.For(0, 100, i => Assert.Equal(4, FriendTypeManager.GetAllFriendsType().Count));
         }
 
         [Fact]
